@@ -247,11 +247,11 @@ namespace Dog_Whistle
             IImage pimgClose = null;
             IImage pimgCloseDown = null;
 
-            IImagingFactory factory = (IImagingFactory)Activator.CreateInstance(
-                Type.GetTypeFromCLSID(new Guid("327ABDA8-072B-11D3-9D7B-0000F81EF32E")));
+            IImagingFactory factory = new ImagingFactory();
 
-            System.IO.MemoryStream s = (System.IO.MemoryStream)System.Reflection.Assembly.GetExecutingAssembly().
-                    GetManifestResourceStream("Dog_Whistle.Images.Whistle.png");
+            System.IO.MemoryStream s = new System.IO.MemoryStream();
+            System.Reflection.Assembly.GetExecutingAssembly().
+                    GetManifestResourceStream("Dog_Whistle.Images.Whistle.png").CopyTo(s);
             // GetBuffer can return an array longer than the data, so the real length is passed
             // separately from s.Length.
             Byte[] bmpBuffer = s.GetBuffer();
@@ -260,43 +260,49 @@ namespace Dog_Whistle
             factory.CreateImageFromBuffer(bmpBuffer, bmpLength, BufferDisposalFlag.BufferDisposalFlagNone, out pimgWhistle);
                
             //About Image
-            s = (System.IO.MemoryStream)System.Reflection.Assembly.GetExecutingAssembly().
-                GetManifestResourceStream("Dog_Whistle.Images.btnAbout.png");
+            s = new System.IO.MemoryStream();
+            System.Reflection.Assembly.GetExecutingAssembly().
+                GetManifestResourceStream("Dog_Whistle.Images.btnAbout.png").CopyTo(s);
             bmpBuffer = s.GetBuffer();
             bmpLength = (uint)s.Length;
             factory.CreateImageFromBuffer(bmpBuffer, bmpLength, BufferDisposalFlag.BufferDisposalFlagNone, out pimgAbout);
 
 			//About Image Down
-			s = (System.IO.MemoryStream)System.Reflection.Assembly.GetExecutingAssembly().
-                GetManifestResourceStream("Dog_Whistle.Images.btnAbout_Down.png");
+            s = new System.IO.MemoryStream();
+            System.Reflection.Assembly.GetExecutingAssembly().
+                GetManifestResourceStream("Dog_Whistle.Images.btnAbout_Down.png").CopyTo(s);
             bmpBuffer = s.GetBuffer();
             bmpLength = (uint)s.Length;
             factory.CreateImageFromBuffer(bmpBuffer, bmpLength, BufferDisposalFlag.BufferDisposalFlagNone, out pimgAboutDown);
 
 			//Close Image
-			s = (System.IO.MemoryStream)System.Reflection.Assembly.GetExecutingAssembly().
-                GetManifestResourceStream("Dog_Whistle.Images.btnClose.png");
+            s = new System.IO.MemoryStream();
+            System.Reflection.Assembly.GetExecutingAssembly().
+                GetManifestResourceStream("Dog_Whistle.Images.btnClose.png").CopyTo(s);
             bmpBuffer = s.GetBuffer();
             bmpLength = (uint)s.Length;
             factory.CreateImageFromBuffer(bmpBuffer, bmpLength, BufferDisposalFlag.BufferDisposalFlagNone, out pimgClose);
 
 			//Close Image down
-			s = (System.IO.MemoryStream)System.Reflection.Assembly.GetExecutingAssembly().
-               GetManifestResourceStream("Dog_Whistle.Images.btnClose_Down.png");
+            s = new System.IO.MemoryStream();
+            System.Reflection.Assembly.GetExecutingAssembly().
+               GetManifestResourceStream("Dog_Whistle.Images.btnClose_Down.png").CopyTo(s);
             bmpBuffer = s.GetBuffer();
             bmpLength = (uint)s.Length;
             factory.CreateImageFromBuffer(bmpBuffer, bmpLength, BufferDisposalFlag.BufferDisposalFlagNone, out pimgCloseDown);
 
 			//Menu Image
-			s = (System.IO.MemoryStream)System.Reflection.Assembly.GetExecutingAssembly().
-                GetManifestResourceStream("Dog_Whistle.Images.btnMenu.png");
+            s = new System.IO.MemoryStream();
+            System.Reflection.Assembly.GetExecutingAssembly().
+                GetManifestResourceStream("Dog_Whistle.Images.btnMenu.png").CopyTo(s);
             bmpBuffer = s.GetBuffer();
             bmpLength = (uint)s.Length;
             factory.CreateImageFromBuffer(bmpBuffer, bmpLength, BufferDisposalFlag.BufferDisposalFlagNone, out pimgMenu);
 
 			//Menu Image Down
-			s = (System.IO.MemoryStream)System.Reflection.Assembly.GetExecutingAssembly().
-               GetManifestResourceStream("Dog_Whistle.Images.btnMenu_Down.png");
+            s = new System.IO.MemoryStream();
+            System.Reflection.Assembly.GetExecutingAssembly().
+               GetManifestResourceStream("Dog_Whistle.Images.btnMenu_Down.png").CopyTo(s);
             bmpBuffer = s.GetBuffer();
             bmpLength = (uint)s.Length;
             factory.CreateImageFromBuffer(bmpBuffer, bmpLength, BufferDisposalFlag.BufferDisposalFlagNone, out pimgMenuDown);
@@ -500,10 +506,10 @@ namespace Dog_Whistle
                 || myBackBuffer.Height != Screen.PrimaryScreen.Bounds.Height)
             {
                 DisposeBackBuffer();
-                // The buffer is 16-bit RGB565 and sized to the whole screen, not GameArea.
+                // The buffer is 24-bit RGB and sized to the whole screen, not GameArea.
                 myBackBuffer = new Bitmap(Screen.PrimaryScreen.Bounds.Width,
                     Screen.PrimaryScreen.Bounds.Height,
-                    System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+                    System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 
                 myBackBufferGraphics = Graphics.FromImage(myBackBuffer);
             }
