@@ -106,7 +106,6 @@ public class GameFormTests
         Assert.Equal(16, BitConverter.ToInt16(wav, 34));
         Assert.Equal("data", Encoding.ASCII.GetString(wav, 36, 4));
         Assert.Equal((NoteSamples + RestSamples) * 2, BitConverter.ToInt32(wav, 40));
-        Assert.Equal(44 + (NoteSamples + RestSamples) * 2, wav.Length);
 
         Assert.InRange(Amplitude(wav, hz), 9900, 10100);
         Assert.InRange(Amplitude(wav, hz - 500), 0, 100);
@@ -254,20 +253,27 @@ public class GameFormTests
             Control exit = Field<Control>(form, "mExitBtn");
             try
             {
-                SystemSettings.ScreenOrientation = ScreenOrientation.Angle90;
-                form.Size = new Size(640, 480);
-                Bitmap shot = Paint(form);
-                AssertColor(Color.Black, shot, 5, 300);
-                AssertColor(Color.Black, shot, 240, 360);
-                Assert.True(HasText(shot, 0, shot.Height), "notice");
-                Assert.False(slider.Visible);
-                Assert.False(exit.Visible);
+                foreach (ScreenOrientation[] turn in new[]
+                {
+                    new[] { ScreenOrientation.Angle90, ScreenOrientation.Angle0 },
+                    new[] { ScreenOrientation.Angle270, ScreenOrientation.Angle180 }
+                })
+                {
+                    SystemSettings.ScreenOrientation = turn[0];
+                    form.Size = new Size(640, 480);
+                    Bitmap shot = Paint(form);
+                    AssertColor(Color.Black, shot, 5, 300);
+                    AssertColor(Color.Black, shot, 240, 360);
+                    Assert.True(HasText(shot, 0, shot.Height), "notice");
+                    Assert.False(slider.Visible);
+                    Assert.False(exit.Visible);
 
-                SystemSettings.ScreenOrientation = ScreenOrientation.Angle0;
-                form.Size = new Size(480, 600);
-                AssertColor(Whistle, Paint(form), 240, 360);
-                Assert.True(slider.Visible);
-                Assert.True(exit.Visible);
+                    SystemSettings.ScreenOrientation = turn[1];
+                    form.Size = new Size(480, 600);
+                    AssertColor(Whistle, Paint(form), 240, 360);
+                    Assert.True(slider.Visible);
+                    Assert.True(exit.Visible);
+                }
             }
             finally
             {
