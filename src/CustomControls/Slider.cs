@@ -68,8 +68,7 @@ namespace CustomControls
 
         private int ValueAt(int x)
         {
-            int track = Math.Max(1, Width - ThumbSize);
-            double value = mMinimum + (double)(x - ThumbSize / 2) * (mMaximum - mMinimum) / track;
+            double value = mMinimum + (double)(x - ThumbSize / 2) * (mMaximum - mMinimum) / (Width - ThumbSize);
             if (AdjustToNearest && Step > 0)
             {
                 value = mMinimum + Math.Round((value - mMinimum) / Step) * Step;
@@ -120,8 +119,7 @@ namespace CustomControls
                 g.FillRectangle(inner, Rectangle.Inflate(bar, 0, -2));
                 g.DrawRectangle(pen, bar);
 
-                int range = Math.Max(1, mMaximum - mMinimum);
-                Rectangle thumb = new Rectangle((mValue - mMinimum) * (Width - ThumbSize) / range, 0,
+                Rectangle thumb = new Rectangle((mValue - mMinimum) * (Width - ThumbSize) / (mMaximum - mMinimum), 0,
                     ThumbSize - 1, Height - 1);
                 using (SolidBrush thumbBrush = new SolidBrush(mThumbDown ? ThumbDownColor : ThumbUpColor))
                 {
