@@ -69,7 +69,7 @@ namespace CustomControls
         private int ValueAt(int x)
         {
             double value = mMinimum + (double)(x - ThumbSize / 2) * (mMaximum - mMinimum) / (Width - ThumbSize);
-            if (AdjustToNearest && Step > 0)
+            if (AdjustToNearest)
             {
                 value = mMinimum + Math.Round((value - mMinimum) / Step) * Step;
             }
