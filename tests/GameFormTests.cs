@@ -204,6 +204,27 @@ public class GameFormTests
                 .Invoke(form, new object[] { EventArgs.Empty });
             Assert.False(Field<bool>(form, "SoundPlaying"));
         }
+
+        // On a 240x320 screen the whistle is drawn at half size, and a tap on it still starts the tone.
+        Screen screen = Screen.PrimaryScreen;
+        FieldInfo bounds = typeof(Screen).GetField("bounds", BindingFlags.NonPublic | BindingFlags.Instance);
+        Rectangle real = screen.Bounds;
+        bounds.SetValue(screen, new Rectangle(0, 0, 240, 320));
+        GameForm.VGAMultiplier = 2;
+        try
+        {
+            using (GameForm form = Open())
+            {
+                AssertColor(Whistle, Paint(form), 120, 199);
+                Mouse(form, "OnMouseDown", 120, 199);
+                Assert.True(Playing(form));
+                Mouse(form, "OnMouseDown", 120, 199);
+            }
+        }
+        finally
+        {
+            bounds.SetValue(screen, real);
+        }
     }
 
     [Fact]
