@@ -90,22 +90,27 @@ namespace Dog_Whistle
             mTimer.Tick += new EventHandler(mTimer_Tick);
 
             // These hit rectangles step diagonally in 20-pixel x and 15-pixel y increments and
-            // grow by 2 pixels each. Like the whistle, they are divided by VGAMultiplier.
-            WhistleArea[0] = new Rectangle(60 / VGAMultiplier, 485 / VGAMultiplier, 42 / VGAMultiplier, 42 / VGAMultiplier);
-            WhistleArea[1] = new Rectangle(80 / VGAMultiplier, 470 / VGAMultiplier, 44 / VGAMultiplier, 44 / VGAMultiplier);
-            WhistleArea[2] = new Rectangle(100 / VGAMultiplier, 455 / VGAMultiplier, 46 / VGAMultiplier, 46 / VGAMultiplier);
-            WhistleArea[3] = new Rectangle(120 / VGAMultiplier, 440 / VGAMultiplier, 48 / VGAMultiplier, 48 / VGAMultiplier);
-            WhistleArea[4] = new Rectangle(140 / VGAMultiplier, 425 / VGAMultiplier, 50 / VGAMultiplier, 50 / VGAMultiplier);
-            WhistleArea[5] = new Rectangle(160 / VGAMultiplier, 410 / VGAMultiplier, 52 / VGAMultiplier, 52 / VGAMultiplier);
-            WhistleArea[6] = new Rectangle(180 / VGAMultiplier, 395 / VGAMultiplier, 54 / VGAMultiplier, 54 / VGAMultiplier);
-            WhistleArea[7] = new Rectangle(200 / VGAMultiplier, 380 / VGAMultiplier, 56 / VGAMultiplier, 56 / VGAMultiplier);
-            WhistleArea[8] = new Rectangle(220 / VGAMultiplier, 365 / VGAMultiplier, 58 / VGAMultiplier, 58 / VGAMultiplier);
-            WhistleArea[9] = new Rectangle(240 / VGAMultiplier, 350 / VGAMultiplier, 60 / VGAMultiplier, 60 / VGAMultiplier);
-            WhistleArea[10] = new Rectangle(260 / VGAMultiplier, 335 / VGAMultiplier, 62 / VGAMultiplier, 62 / VGAMultiplier);
-            WhistleArea[11] = new Rectangle(280 / VGAMultiplier, 320 / VGAMultiplier, 64 / VGAMultiplier, 64 / VGAMultiplier);
-            WhistleArea[12] = new Rectangle(300 / VGAMultiplier, 305 / VGAMultiplier, 66 / VGAMultiplier, 66 / VGAMultiplier);
-            WhistleArea[13] = new Rectangle(320 / VGAMultiplier, 290 / VGAMultiplier, 68 / VGAMultiplier, 68 / VGAMultiplier);
-            WhistleArea[14] = new Rectangle(340 / VGAMultiplier, 275 / VGAMultiplier, 70 / VGAMultiplier, 70 / VGAMultiplier);
+            // grow by 2 pixels each. Like the whistle, they are then divided by VGAMultiplier.
+            WhistleArea[0] = new Rectangle(60, 485, 42, 42);
+            WhistleArea[1] = new Rectangle(80, 470, 44, 44);
+            WhistleArea[2] = new Rectangle(100, 455, 46, 46);
+            WhistleArea[3] = new Rectangle(120, 440, 48, 48);
+            WhistleArea[4] = new Rectangle(140, 425, 50, 50);
+            WhistleArea[5] = new Rectangle(160, 410, 52, 52);
+            WhistleArea[6] = new Rectangle(180, 395, 54, 54);
+            WhistleArea[7] = new Rectangle(200, 380, 56, 56);
+            WhistleArea[8] = new Rectangle(220, 365, 58, 58);
+            WhistleArea[9] = new Rectangle(240, 350, 60, 60);
+            WhistleArea[10] = new Rectangle(260, 335, 62, 62);
+            WhistleArea[11] = new Rectangle(280, 320, 64, 64);
+            WhistleArea[12] = new Rectangle(300, 305, 66, 66);
+            WhistleArea[13] = new Rectangle(320, 290, 68, 68);
+            WhistleArea[14] = new Rectangle(340, 275, 70, 70);
+            for (int i = 0; i < WhistleArea.Length; i++)
+            {
+                WhistleArea[i] = new Rectangle(WhistleArea[i].X / VGAMultiplier, WhistleArea[i].Y / VGAMultiplier,
+                    WhistleArea[i].Width / VGAMultiplier, WhistleArea[i].Height / VGAMultiplier);
+            }
 
             // This keeps Frequency in step with the slider's designer value of 8000 before any
             // ValueChanged event fires.
