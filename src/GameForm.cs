@@ -740,7 +740,7 @@ namespace Dog_Whistle
             // The slider ranges from 8000 to 22000 in steps of 500. Setting FrequencyChanged makes
             // the next StartSound rebuild the tone. A tone that is already playing keeps its old
             // pitch until it is restarted.
-            Frequency = (float)(System.Convert.ToInt64(mSlider.Value));
+            Frequency = mSlider.Value;
             Invalidate();
         }
 
