@@ -341,7 +341,7 @@ namespace Dog_Whistle
 
                     // The device context must be released before the Graphics is used or disposed
                     // again.
-                    IntPtr wHnd = g.GetHdc();
+                    IntPtr hdc = g.GetHdc();
                     Rectangle rect = new Rectangle();
                     switch (i)
                     {
@@ -360,9 +360,9 @@ namespace Dog_Whistle
                                 rect = new Rectangle(5, 5, bmpWhistle[i].Width, bmpWhistle[i].Height);
                             }break;
                     }
-                    pimgWhistle.Draw(wHnd, ref rect, IntPtr.Zero);
+                    pimgWhistle.Draw(hdc, ref rect, IntPtr.Zero);
 
-                    g.ReleaseHdc(wHnd);
+                    g.ReleaseHdc(hdc);
                 }
 
                 
@@ -379,10 +379,10 @@ namespace Dog_Whistle
                     g.DrawImage(background, 0, 0, new Rectangle(mExitBtn.Left, mExitBtn.Top,
                         mExitBtn.Width, mExitBtn.Height), GraphicsUnit.Pixel);
 
-                    IntPtr wHnd = g.GetHdc();
+                    IntPtr hdc = g.GetHdc();
                     Rectangle rect = new Rectangle(0, 0, mExitBtn.Width, mExitBtn.Height);
-                    pimgClose.Draw(wHnd, ref rect, IntPtr.Zero);
-                    g.ReleaseHdc(wHnd);
+                    pimgClose.Draw(hdc, ref rect, IntPtr.Zero);
+                    g.ReleaseHdc(hdc);
                     g.Dispose();
                 }
                 finally
@@ -401,10 +401,10 @@ namespace Dog_Whistle
                         h.DrawImage(background, 0, 0, new Rectangle(mExitBtn.Left, mExitBtn.Top,
                             mExitBtn.Width, mExitBtn.Height), GraphicsUnit.Pixel);
 
-                        IntPtr wHnd = h.GetHdc();
+                        IntPtr hdc = h.GetHdc();
                         Rectangle rect = new Rectangle(0, 0, mExitBtn.Width, mExitBtn.Height);
-                        pimgCloseDown.Draw(wHnd, ref rect, IntPtr.Zero);
-                        h.ReleaseHdc(wHnd);
+                        pimgCloseDown.Draw(hdc, ref rect, IntPtr.Zero);
+                        h.ReleaseHdc(hdc);
                         h.Dispose();
                     }
                     finally
